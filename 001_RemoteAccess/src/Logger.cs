@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 
 namespace RemoteAccess{
-	public class Logger
+	public class LogHelper
 	{
 		FileStream fs;
 		StreamWriter sw;
@@ -46,14 +46,14 @@ namespace RemoteAccess{
 			}
 		}
 
-		public void Error(string msg)
+		public void Error(string msg, Exception exception)
 		{
 			try{
 				if (fs == null)
 				{
 					CreateLogFile();
 				}
-				string logmsg = GetLogFormat("Error",msg);
+				string logmsg = GetLogFormat("Error", exception == null ? msg : msg + " " + exception.Message);
 				if(logmsg!=null)
 				{
 					// If WriteLine throws, ReleaseMutex is skipped and the mutex stays held by
@@ -88,7 +88,7 @@ namespace RemoteAccess{
 			}
 		}
 
-		public void Warning(string msg)
+		public void Warn(string msg)
 		{
 			try{
 				if (fs == null)

@@ -1353,6 +1353,9 @@ namespace RemoteAccess
 
             try
 			{
+				// LoginServer replaces the token before the link is opened.
+				if (LoginServer() == -1)
+					return;
 				string ssn = e.Argument.ToString();
 				foreach (ConnectionInformationHelper conInfo in conInfoList)
 				{
@@ -2119,7 +2122,7 @@ namespace RemoteAccess
                         if (_name1 == conInfo.serialNumber)
                         {
                             // Each comparison writes the two rows' current indices into
-                            // conInfo.index, the row link the other methods use.
+                            // conInfo.index; DataGridView_Device_Sorted sets the final links.
                             conInfo.index = indexId1;
                             rf1 = true;
                         }
@@ -2180,6 +2183,20 @@ namespace RemoteAccess
             }
             // Marked handled for every column, so other columns keep a SortResult of 0.
             e.Handled = true;
+        }
+
+        private void DataGridView_Device_Sorted(object sender, EventArgs e)
+        {
+            // The comparisons see the rows where they stood before the sort, so each gateway is
+            // linked again to the row that holds its serial now.
+            foreach (ConnectionInformationHelper conInfo in conInfoList)
+            {
+                foreach (DataGridViewRow row in this.DataGridView_Device.Rows)
+                {
+                    if (conInfo.serialNumber.Equals(row.Cells["deviceID"].Value))
+                        conInfo.index = row.Index;
+                }
+            }
         }
 
         private void configStripButton1_Click(object sender, EventArgs e)
@@ -2516,6 +2533,7 @@ namespace RemoteAccess
             this.DataGridView_Device.TabIndex = 35;
             this.DataGridView_Device.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.DataGridView_Device_CellContentClick);
             this.DataGridView_Device.SortCompare += new System.Windows.Forms.DataGridViewSortCompareEventHandler(this.DataGridView_Device_SortCompare);
+            this.DataGridView_Device.Sorted += new System.EventHandler(this.DataGridView_Device_Sorted);
             this.DataGridView_Device.Click += new System.EventHandler(this.DataGridView_Device_Click);
             this.DataGridView_Device.DoubleClick += new System.EventHandler(this.DataGridView_Device_DoubleClick);
             // 
