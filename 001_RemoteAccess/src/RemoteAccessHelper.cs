@@ -1,6 +1,6 @@
 using System;
-using System.ComponentModel;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
@@ -139,9 +139,9 @@ namespace RemoteAccess
 			barcount = 0;
 			nread = nwrite = 0;
 			data = new ConnectionData();
-			worker.ReportProgress(10);
 			if (conInfo.plcmode == 2)
 				return VPNHelper.Connect(url, token, conInfo, worker);
+			worker.ReportProgress(10);
 			string err;
 			try
 			{

@@ -114,10 +114,7 @@ namespace RemoteAccess
 			string res = null;
 			worker.ReportProgress(10);
 			if (!RemoteAccessHelper.PostCommand(url, token, "VPN:start", ref res, conInfo))
-			{
-				worker.ReportProgress(-1, "The gateway did not start the VPN: " + res);
-				return false;
-			}
+				return Fail(url, token, conInfo, worker, null, "The gateway did not start the VPN: " + res);
 			worker.ReportProgress(20);
 			string folder = null;
 			try

@@ -18,6 +18,8 @@ namespace RemoteAccess.Tests
 		{
 			if (form != null)
 				TestHost.Close(form);
+			foreach (PromptForm f in Application.OpenForms.OfType<PromptForm>().ToList())
+				f.Close();
 			platform.Stop();
 		}
 

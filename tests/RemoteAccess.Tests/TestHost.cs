@@ -53,13 +53,17 @@ namespace RemoteAccess.Tests
 			MainForm form = new MainForm();
 			form.Show();
 			Pump(() => form.Visible, 5000);
+			// The tests tick the window's timer themselves.
+			Field<System.Timers.Timer>(form, "timersTimer").Enabled = false;
 			return form;
 		}
 
-		/// <summary>Stops the window's timer and closes it without the exit question.</summary>
+		/// <summary>Stops the window's timer and closes it and the windows it opened, without the exit question.</summary>
 		public static void Close(MainForm form)
 		{
 			Field<System.Timers.Timer>(form, "timersTimer").Enabled = false;
+			foreach (Form f in new List<Form>(OpenForms()))
+				f.Dispose();
 			form.Dispose();
 			SecHelper.sec_DeleteAllConnections();
 			handlers.Clear();
@@ -91,18 +95,20 @@ namespace RemoteAccess.Tests
 			handlers.Add(new Handler { match = f => f is T, act = f => act((T)f) });
 		}
 
+		/// <summary>Runs act on the next form whose type is named typeName (Mono's own dialogs).</summary>
+		public static void OnForm(string typeName, Action<Form> act)
+		{
+			handlers.Add(new Handler { match = f => f.GetType().Name == typeName, act = act });
+		}
+
 		/// <summary>Answers the next message box with result and keeps its text in Messages.</summary>
 		public static void AnswerMessageBox(DialogResult result)
 		{
-			handlers.Add(new Handler
+			OnForm("MessageBoxForm", f =>
 			{
-				match = f => f.GetType().Name.Contains("MessageBox"),
-				act = f =>
-				{
-					FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-					Messages.Add(text == null ? f.Text : (string)text.GetValue(f));
-					f.DialogResult = result;
-				},
+				FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+				Messages.Add(text == null ? f.Text : (string)text.GetValue(f));
+				f.DialogResult = result;
 			});
 		}
 
@@ -131,6 +137,17 @@ namespace RemoteAccess.Tests
 		public static T Find<T>(Control parent, string name) where T : Control
 		{
 			return (T)parent.Controls.Find(name, true)[0];
+		}
+
+		/// <summary>All controls inside parent, at any depth.</summary>
+		public static IEnumerable<Control> All(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				yield return c;
+				foreach (Control inner in All(c))
+					yield return inner;
+			}
 		}
 
 		public static bool Pump(Func<bool> until, int timeoutMs)

@@ -84,13 +84,13 @@ namespace RemoteAccess.Tests
 			Grid.CurrentCell = Grid[1, 1];
 			TestHost.OnDialog<DeviceForm>(f =>
 			{
-				Fill(f, "textBox_name", "Pump", "textBox_descr", "Hall 2");
+				Fill(f, "textBox_name", "Pump", "textBox_descr", "Hall 7");
 				TestHost.Find<Button>(f, "button_ok").PerformClick();
 			});
 			TestHost.Call(form, "DataGridView_Device_DoubleClick", null, null);
 			Assert.Equal("Pump", Cell(1, "deviceName"));
-			Assert.Equal("Hall 2", Cell(1, "deviceDescription"));
-			Assert.Equal("Hall 2", platform.GetRemark("1002"));
+			Assert.Equal("Hall 7", Cell(1, "deviceDescription"));
+			Assert.Equal("Hall 7", platform.GetRemark("1002"));
 			Assert.Contains("name=\"Pump\"", File.ReadAllText(deviceInfo));
 
 			TestHost.OnDialog<DeviceForm>(f =>
@@ -103,7 +103,7 @@ namespace RemoteAccess.Tests
 
 			File.Delete(deviceInfo);
 			TestHost.Call(form, "SearchToolStripMenuItem_Click", null, null);
-			Assert.Equal("Hall 2", Cell(1, "deviceDescription"));
+			Assert.Equal("Hall 7", Cell(1, "deviceDescription"));
 
 			// An entry without descr blanks the description at the next start.
 			TestHost.Close(form);
@@ -173,9 +173,21 @@ namespace RemoteAccess.Tests
 		}
 
 		[Fact]
-		public void LogTools_ClearEmptiesTheGrid_AndAboutShowsTheVersion()
+		public void LogTools_SaveWritesEachRow_ClearEmptiesTheGrid_AndAboutShowsTheVersion()
 		{
 			Open("alice", "alice123");
+			string saved = Path.Combine(Path.GetTempPath(), "ra-log-" + Guid.NewGuid().ToString("N") + ".txt");
+			TestHost.OnForm("DialogForm", f =>
+			{
+				TestHost.All(f).OfType<ComboBox>().Single(c => c.Text == "RemoteUpdateLog").Text = saved;
+				TestHost.All(f).OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+			});
+			TestHost.Call(form, "SaveLogToolStripMenuItem_Click", null, null);
+			string[] lines = File.ReadAllLines(saved);
+			File.Delete(saved);
+			Assert.Equal(TestHost.Log(form).Count, lines.Length);
+			Assert.EndsWith("-------" + TestHost.Log(form)[0], lines[0]);
+
 			TestHost.Call(form, "ClearLogToolStripMenuItem_Click", null, null);
 			Assert.Empty(TestHost.Log(form));
 

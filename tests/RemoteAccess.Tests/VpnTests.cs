@@ -21,6 +21,8 @@ namespace RemoteAccess.Tests
 			if (form != null)
 				TestHost.Close(form);
 			platform.Stop();
+			foreach (Process p in Clients(VPNHelper.GetCurrentPath() + "OpenVPN"))
+				p.Kill();
 		}
 
 		private DataGridView Grid
@@ -52,20 +54,25 @@ namespace RemoteAccess.Tests
 			Assert.True(TestHost.Pump(() => !w.IsBusy && Grid.Enabled, 60000));
 		}
 
-		/// <summary>True while an openvpn process runs with the given config file.</summary>
-		private static bool ClientRunning(string configFile)
+		/// <summary>The openvpn processes whose command line holds the text (a config file or folder).</summary>
+		private static Process[] Clients(string text)
 		{
-			return Process.GetProcessesByName("openvpn").Any(p =>
+			return Process.GetProcessesByName("openvpn").Where(p =>
 			{
 				try
 				{
-					return File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains(configFile);
+					return File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains(text);
 				}
 				catch (Exception)
 				{
 					return false;
 				}
-			});
+			}).ToArray();
+		}
+
+		private static bool ClientRunning(string configFile)
+		{
+			return Clients(configFile).Length > 0;
 		}
 
 		[Fact]
@@ -77,7 +84,7 @@ namespace RemoteAccess.Tests
 			Assert.Contains("PLC address #1: 192.168.10.5", log);
 			Assert.Contains("PLC address #2: 192.168.10.6", log);
 			Assert.Contains(log, l => l.StartsWith("Gateway LAN IP:") && l.EndsWith("192.168.10.1"));
-			Assert.Contains("Connected!", log);
+			Assert.True(log.Contains("Connected!"), string.Join("\n", log));
 			Assert.Equal("1", Status("1003"));
 			Assert.True(RemoteAccessHelper.bvpn);
 			string cfg = Gateway("1003").vpndata.configFile;
@@ -101,6 +108,7 @@ namespace RemoteAccess.Tests
 		public void Version2_WithoutAnIdleServerRefuses_ThenTakesConnectsAndReleasesIt()
 		{
 			form = TestHost.OpenMainForm(platform, "alice", "alice123");
+			RemoteAccessHelper.alVpnStartTimeout = 40;
 			ConnectionInformationHelper other = new ConnectionInformationHelper { serialNumber = "1002" };
 			Assert.True(VPNHelper.GetIdleVpnServer(other));
 			TestHost.AnswerMessageBox(DialogResult.OK);
@@ -114,7 +122,7 @@ namespace RemoteAccess.Tests
 			Assert.True(other.vpndata.bRelease);
 			ConnectVpn("1002");
 			ConnectionInformationHelper c = Gateway("1002");
-			Assert.Equal("1", Status("1002"));
+			Assert.True(Status("1002") == "1", string.Join("\n", TestHost.Log(form)));
 			Assert.Equal(0, platform.IdleVpnServers);
 			Assert.Contains("remote 127.0.0.1 " + c.vpndata.serverPort, File.ReadAllText(c.vpndata.configFile));
 			Assert.True(ClientRunning(c.vpndata.configFile));
