@@ -3,47 +3,17 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
-using PlatformStub;
 using Xunit;
 
 namespace RemoteAccess.Tests
 {
 	/// <summary>Links through the relay (modes 0, 1, 3, 4, maintenance), run as the program joins them.</summary>
-	public class LinkTests : IDisposable
+	public class LinkTests : PlatformTest
 	{
-		private readonly PlatformServer platform = TestHost.StartPlatform();
-		private MainForm form;
-
-		public void Dispose()
-		{
-			if (form != null)
-				TestHost.Close(form);
-			foreach (PromptForm f in Application.OpenForms.OfType<PromptForm>().ToList())
-				f.Close();
-			platform.Stop();
-		}
-
-		private void Open()
-		{
-			form = TestHost.OpenMainForm(platform, "alice", "alice123");
-			TestHost.Field<System.Timers.Timer>(form, "timersTimer").Enabled = false;
-		}
-
-		private DataGridViewRow Row(string serial)
-		{
-			return TestHost.Devices(form).Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells["deviceID"].Value == serial);
-		}
-
-		private string Status(string serial)
-		{
-			return (string)Row(serial).Cells["status_text"].Value;
-		}
-
 		/// <summary>Picks the gateway's row, and answers its next dialog of type T with the texts given, then OK.</summary>
 		private void Answer<T>(string serial, int mode, params string[] texts) where T : Form
 		{
-			DataGridView grid = TestHost.Devices(form);
-			grid.CurrentCell = grid[1, Row(serial).Index];
+			Grid.CurrentCell = Grid[1, Gateway(serial).index];
 			TestHost.OnDialog<T>(f =>
 			{
 				if (mode >= 0)
@@ -71,11 +41,6 @@ namespace RemoteAccess.Tests
 		private void Tick()
 		{
 			TestHost.Call(form, "timersTimer_Elapsed", null, null);
-		}
-
-		private bool Logged(string text)
-		{
-			return TestHost.Log(form).Any(l => l != null && l.Contains(text));
 		}
 
 		private static int FreePort()
@@ -143,7 +108,7 @@ namespace RemoteAccess.Tests
 			Open();
 			Connect("1003", 3);
 			Assert.Equal("DA:start", platform.GetMode("1003"));
-			Assert.Equal(ConnectionInformationHelper.DeviceMode.DMODE_DA, form.conInfoList.Cast<ConnectionInformationHelper>().First(c => c.serialNumber == "1003").devmode);
+			Assert.Equal(ConnectionInformationHelper.DeviceMode.DMODE_DA, Gateway("1003").devmode);
 			TestHost.AnswerMessageBox(DialogResult.OK);
 			TestHost.Call(form, "toolStripButton_service_Click", null, null);
 			Assert.Contains("already connected", TestHost.Messages.Single());
@@ -192,7 +157,7 @@ namespace RemoteAccess.Tests
 			Open();
 			Answer<ServiceForm>("1005", 3);
 			TestHost.Call(form, "toolStripButton_service_Click", null, null);
-			Assert.True(TestHost.Pump(() => Logged("Connection failed!") && TestHost.Devices(form).Enabled, 10000));
+			Assert.True(TestHost.Pump(() => Logged("Connection failed!") && Grid.Enabled, 10000));
 			Assert.True(Logged("gateway offline"));
 			Assert.Equal("0", Status("1005"));
 			Assert.True(TestHost.Field<ToolStripButton>(form, "toolStripButton_service").Enabled);

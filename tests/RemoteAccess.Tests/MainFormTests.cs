@@ -9,23 +9,13 @@ using System.Text;
 using System.Windows.Forms;
 using ElleRix.Helpers;
 using Newtonsoft.Json.Linq;
-using PlatformStub;
 using Xunit;
 
 namespace RemoteAccess.Tests
 {
 	/// <summary>Log-in, start-up, the timer and the gateway list, run as the program joins them.</summary>
-	public class MainFormTests : IDisposable
+	public class MainFormTests : PlatformTest
 	{
-		private readonly PlatformServer platform = TestHost.StartPlatform();
-		private MainForm form;
-
-		public void Dispose()
-		{
-			if (form != null)
-				TestHost.Close(form);
-			platform.Stop();
-		}
 
 		private static List<string> Column(MainForm f, string name)
 		{
@@ -40,11 +30,6 @@ namespace RemoteAccess.Tests
 		private static JObject Data()
 		{
 			return JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "platform.json")));
-		}
-
-		private MainForm Open(string user, string password)
-		{
-			return form = TestHost.OpenMainForm(platform, user, password);
 		}
 
 		[Fact]
@@ -87,7 +72,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void StartUp_ListsTheTenantsGatewaysSortedWithRemarksIconsAndEnglishLog()
 		{
-			Open("alice", "alice123");
+			Open();
 			Assert.Equal(new[] { "1001", "1002", "1003", "1004", "1005" }, Column(form, "deviceID"));
 			JToken g = Data()["gateways"].First(x => (string)x["serialNumber"] == "1005");
 			Assert.Equal((string)g["name"], Column(form, "deviceName")[4]);
@@ -121,14 +106,14 @@ namespace RemoteAccess.Tests
 		public void StartUp_FallsBackToTheSecondListWhenTenantListAnswers404()
 		{
 			platform.TenantList404 = true;
-			Open("alice", "alice123");
+			Open();
 			Assert.Equal(new[] { "1001", "1002", "1003", "1004", "1005" }, Column(form, "deviceID"));
 		}
 
 		[Fact]
 		public void Timer_ShowsTheVersionTipsOnce_AndTheOnlineIconsFollowThePlatform()
 		{
-			Open("alice", "alice123");
+			Open();
 			platform.SetDeviceCondition("1001", 0);
 			platform.SetDeviceCondition("1005", 1);
 			TestHost.Call(form, "timersTimer_Elapsed", null, null);
@@ -145,7 +130,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void GatewayList_ReportsPermissionTokenAndUnknownErrors()
 		{
-			Open("alice", "alice123");
+			Open();
 			string[] expected =
 			{
 				"Permission error requesting the gateway list!",

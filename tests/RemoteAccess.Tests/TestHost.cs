@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -185,6 +186,45 @@ namespace RemoteAccess.Tests
 		public static DataGridView Devices(MainForm form)
 		{
 			return Field<DataGridView>(form, "DataGridView_Device");
+		}
+	}
+
+	/// <summary>A test with its own platform stand-in and, once opened, the program's main window.</summary>
+	public abstract class PlatformTest : IDisposable
+	{
+		protected readonly PlatformServer platform = TestHost.StartPlatform();
+		protected MainForm form;
+
+		public virtual void Dispose()
+		{
+			if (form != null)
+				TestHost.Close(form);
+			platform.Stop();
+		}
+
+		protected void Open(string user = "alice", string password = "alice123")
+		{
+			form = TestHost.OpenMainForm(platform, user, password);
+		}
+
+		protected DataGridView Grid
+		{
+			get { return TestHost.Devices(form); }
+		}
+
+		protected ConnectionInformationHelper Gateway(string serial)
+		{
+			return form.conInfoList.Cast<ConnectionInformationHelper>().Single(c => c.serialNumber == serial);
+		}
+
+		protected string Status(string serial)
+		{
+			return Convert.ToString(Grid.Rows[Gateway(serial).index].Cells["status_text"].Value);
+		}
+
+		protected bool Logged(string text)
+		{
+			return TestHost.Log(form).Any(l => l != null && l.Contains(text));
 		}
 	}
 }

@@ -3,42 +3,31 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using PlatformStub;
 using Xunit;
 
 namespace RemoteAccess.Tests
 {
 	/// <summary>The gateway list's tools, each run as a user runs it from the toolbar or the grid.</summary>
-	public class ToolbarTests : IDisposable
+	public class ToolbarTests : PlatformTest
 	{
-		private readonly PlatformServer platform = TestHost.StartPlatform();
 		private readonly string deviceInfo = VPNHelper.GetCurrentPath() + "DeviceInfo.xml";
 		private readonly string configInfo = VPNHelper.GetCurrentPath() + "ConfigInfo.xml";
-		private MainForm form;
 
-		public void Dispose()
+		public ToolbarTests()
 		{
-			if (form != null)
-				TestHost.Close(form);
-			platform.Stop();
 			File.Delete(deviceInfo);
-			File.Delete(configInfo);
 		}
 
-		private DataGridView Grid
+		public override void Dispose()
 		{
-			get { return TestHost.Devices(form); }
+			base.Dispose();
+			File.Delete(deviceInfo);
+			File.Delete(configInfo);
 		}
 
 		private string Cell(int row, string column)
 		{
 			return Convert.ToString(Grid.Rows[row].Cells[column].Value);
-		}
-
-		private void Open(string user, string password)
-		{
-			File.Delete(deviceInfo);
-			form = TestHost.OpenMainForm(platform, user, password);
 		}
 
 		private static void Fill(Form f, params string[] nameValues)
@@ -50,7 +39,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void Refresh_ReloadsTheList_AndIsRefusedWhileARowIsConnected()
 		{
-			Open("alice", "alice123");
+			Open();
 			TestHost.Call(form, "SearchToolStripMenuItem_Click", null, null);
 			Assert.Equal(5, Grid.Rows.Count);
 			Assert.Equal(5, form.conInfoList.Count);
@@ -65,7 +54,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void Find_SelectsTheFirstMatchingSerial_AndKeepsTheSelectionOnNoMatch()
 		{
-			Open("alice", "alice123");
+			Open();
 			TestHost.Call(form, "searchDevBtn_Click", null, null);
 			SearchForm search = Application.OpenForms.OfType<SearchForm>().Single();
 			Fill(search, "textBox_key", "00[34]");
@@ -80,7 +69,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void Rename_ShowsSavesAndUploads_CancelKeepsIt_AndTheFileOverlaysTheNextStart()
 		{
-			Open("alice", "alice123");
+			Open();
 			Grid.CurrentCell = Grid[1, 1];
 			TestHost.OnDialog<DeviceForm>(f =>
 			{
@@ -139,7 +128,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void HeaderSort_OrdersRowsAndKeepsEachGatewaysRowLink()
 		{
-			Open("alice", "alice123");
+			Open();
 			Grid.Sort(Grid.Columns["deviceID"], ListSortDirection.Descending);
 			Assert.Equal(new[] { "1005", "1004", "1003", "1002", "1001" }, Enumerable.Range(0, 5).Select(i => Cell(i, "deviceID")));
 			foreach (ConnectionInformationHelper c in form.conInfoList)
@@ -154,7 +143,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void Settings_SetTimeoutsIntervalAndFile_AndTheFileIsRaisedToTheFloors()
 		{
-			Open("alice", "alice123");
+			Open();
 			TestHost.OnDialog<ConfigForm>(f =>
 			{
 				Fill(f, "textBox_vpnTimeout", "30", "textBox_alVpnTimeout", "150", "textBox_refresh", "5");
@@ -175,7 +164,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void LogTools_SaveWritesEachRow_ClearEmptiesTheGrid_AndAboutShowsTheVersion()
 		{
-			Open("alice", "alice123");
+			Open();
 			string saved = Path.Combine(Path.GetTempPath(), "ra-log-" + Guid.NewGuid().ToString("N") + ".txt");
 			TestHost.OnForm("DialogForm", f =>
 			{
@@ -200,7 +189,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void Close_AsksFirst_RefusesWhileConnected_ThenSavesAndReleasesTheSecConnections()
 		{
-			Open("alice", "alice123");
+			Open();
 			TestHost.AnswerMessageBox(DialogResult.No);
 			form.Close();
 			Assert.False(form.IsDisposed);

@@ -5,39 +5,18 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using PlatformStub;
 using Xunit;
 
 namespace RemoteAccess.Tests
 {
 	/// <summary>VPN links (mode 2) of both gateway versions, run through the service button and the worker.</summary>
-	public class VpnTests : IDisposable
+	public class VpnTests : PlatformTest
 	{
-		private readonly PlatformServer platform = TestHost.StartPlatform();
-		private MainForm form;
-
-		public void Dispose()
+		public override void Dispose()
 		{
-			if (form != null)
-				TestHost.Close(form);
-			platform.Stop();
+			base.Dispose();
 			foreach (Process p in Clients(VPNHelper.GetCurrentPath() + "OpenVPN"))
 				p.Kill();
-		}
-
-		private DataGridView Grid
-		{
-			get { return TestHost.Devices(form); }
-		}
-
-		private ConnectionInformationHelper Gateway(string serial)
-		{
-			return form.conInfoList.Cast<ConnectionInformationHelper>().Single(c => c.serialNumber == serial);
-		}
-
-		private string Status(string serial)
-		{
-			return Convert.ToString(Grid.Rows[Gateway(serial).index].Cells["status_text"].Value);
 		}
 
 		/// <summary>Chooses VPN for the gateway in the service dialog and waits until the worker is done.</summary>
@@ -78,7 +57,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void Version1_LogsAddressesConnects_RefusesClosing_AndDisconnectStopsBothSides()
 		{
-			form = TestHost.OpenMainForm(platform, "alice", "alice123");
+			Open();
 			ConnectVpn("1003");
 			var log = TestHost.Log(form);
 			Assert.Contains("PLC address #1: 192.168.10.5", log);
@@ -107,7 +86,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void Version2_WithoutAnIdleServerRefuses_ThenTakesConnectsAndReleasesIt()
 		{
-			form = TestHost.OpenMainForm(platform, "alice", "alice123");
+			Open();
 			RemoteAccessHelper.alVpnStartTimeout = 40;
 			ConnectionInformationHelper other = new ConnectionInformationHelper { serialNumber = "1002" };
 			Assert.True(VPNHelper.GetIdleVpnServer(other));
@@ -137,7 +116,7 @@ namespace RemoteAccess.Tests
 		[Fact]
 		public void DeadServer_FailsAfterTheTimeout_LeavesNoClient_AndClosesTheRow()
 		{
-			form = TestHost.OpenMainForm(platform, "alice", "alice123");
+			Open();
 			RemoteAccessHelper.vpnStartTimeout = 3;
 			ConnectVpn("1004");
 			var log = TestHost.Log(form);
