@@ -180,6 +180,24 @@ namespace RemoteAccess.Tests
 		}
 
 		[Fact]
+		public void Connect_LogsInAgainFirst_AndGoesNoFurtherWhenThatFails()
+		{
+			Open();
+			string first = MainForm.token;
+			Connect("1003", 3);
+			Assert.NotEqual(first, MainForm.token);
+			Assert.True(Logged("Logged in to the server!"));
+			Disconnect();
+
+			platform.Stop();
+			Answer<ServiceForm>("1003", 3);
+			TestHost.Call(form, "toolStripButton_service_Click", null, null);
+			Assert.True(TestHost.Pump(() => Logged("Server login error!") && Grid.Enabled, 10000));
+			Assert.False(Logged("Connection failed!"));
+			Assert.Equal("0", Status("1003"));
+		}
+
+		[Fact]
 		public void ParseRelayInfos_FalseWithoutTheGateway()
 		{
 			ConnectionInformationHelper c = new ConnectionInformationHelper { serialNumber = "1009" };
