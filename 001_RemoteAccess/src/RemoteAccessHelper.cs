@@ -213,8 +213,8 @@ namespace RemoteAccess
 				}
 				// Mode 4's forwarder is internal: its dialog fills no local port, so a free one serves.
 				int port;
-				if (!int.TryParse(conInfo.port, out port))
-					port = pm == 4 ? 0 : int.Parse(conInfo.port);
+				if (!int.TryParse(conInfo.port, out port) && pm != 4)
+					return "The local port is not a number: " + conInfo.port;
 				data.listener = new TcpListener(IPAddress.Loopback, port);
 				data.listener.Start();
 				port = ((IPEndPoint)data.listener.LocalEndpoint).Port;

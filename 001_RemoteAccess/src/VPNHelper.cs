@@ -32,6 +32,14 @@ namespace RemoteAccess
 			return GetCurrentPath() + "OpenVPN" + sep;
 		}
 
+		/// <summary>Writes vpndata.config to OpenVPN/[serial].ovpn and keeps that path in vpndata.configFile.</summary>
+		internal static void WriteConfig(ConnectionInformationHelper conInfo)
+		{
+			Directory.CreateDirectory(VpnDir());
+			conInfo.vpndata.configFile = VpnDir() + conInfo.serialNumber + ".ovpn";
+			File.WriteAllText(conInfo.vpndata.configFile, conInfo.vpndata.config ?? "");
+		}
+
 		/// <summary>Once: writes the client's install folder (App.config vpnPath) as the first line of OpenVPN/vpn.dat.</summary>
 		public static void SaveVpnPath()
 		{
@@ -121,9 +129,8 @@ namespace RemoteAccess
 			{
 				if (conInfo.iVpnVersion == 1)
 				{
-					Directory.CreateDirectory(VpnDir());
-					conInfo.vpndata.configFile = VpnDir() + conInfo.serialNumber + ".ovpn";
-					File.WriteAllText(conInfo.vpndata.configFile, res);
+					conInfo.vpndata.config = res;
+					WriteConfig(conInfo);
 				}
 				folder = File.ReadAllLines(VpnDir() + "vpn.dat")[0].Trim();
 			}

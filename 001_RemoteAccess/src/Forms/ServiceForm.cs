@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Windows.Forms;
 
 namespace RemoteAccess
@@ -13,7 +12,6 @@ namespace RemoteAccess
 	public class ServiceForm : Form
 	{
 		private ConnectionInformationHelper conInfo;
-		private bool noTenant;
 		private ComboBox comboBox_mode;
 		private Label label_port;
 		private TextBox textBox_port, textBox_plctype, textBox_baudrate, textBox_databit, textBox_stopbit;
@@ -24,7 +22,6 @@ namespace RemoteAccess
 		public ServiceForm(string url, string token, ConnectionInformationHelper conInfo, bool noTenant)
 		{
 			this.conInfo = conInfo;
-			this.noTenant = noTenant;
 			DialogLayout.Setup(this, "Connect gateway " + conInfo.serialNumber, 380, 470);
 			comboBox_mode = DialogLayout.AddCombo(this, 0, "Mode:", "comboBox_mode", ComboBoxStyle.DropDownList,
 				"Virtual serial port", "TCP port forwarding", "VPN", "Data acquisition", "Serial over Ethernet");
@@ -62,11 +59,7 @@ namespace RemoteAccess
 		/// </summary>
 		public void SetVPNConfig()
 		{
-			string dir = VPNHelper.GetCurrentPath() + "OpenVPN";
-			Directory.CreateDirectory(dir);
-			string file = dir + Path.DirectorySeparatorChar + conInfo.serialNumber + ".ovpn";
-			File.WriteAllText(file, conInfo.vpndata.config ?? "");
-			conInfo.vpndata.configFile = file;
+			VPNHelper.WriteConfig(conInfo);
 		}
 
 		private static string Or(string value, string fallback)
