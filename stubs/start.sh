@@ -12,6 +12,6 @@ fi
 export MONO_IOMAP=all
 mono "$platform" --port 8080 "$@" &
 pid=$!
-trap 'pkill -P $pid; kill $pid 2>/dev/null' EXIT
+trap 'pkill -P $pid || true; kill $pid 2>/dev/null || true' EXIT
 sleep 1
 mono "$app"
