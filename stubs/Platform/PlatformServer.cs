@@ -213,8 +213,7 @@ namespace PlatformStub
 					return Status("101", "wrong user name or password");
 				string token = Guid.NewGuid().ToString();
 				tokens[token] = acc;
-				JObject ok = Status("100", "ok");
-				ok["data"] = token;
+				JObject ok = Ok(token);
 				ok["tenantEname"] = (string)acc["tenant"] ?? "";
 				return ok;
 			}
@@ -315,9 +314,7 @@ namespace PlatformStub
 			else if (!simple.Contains(word))
 				return Status("103", "unknown command");
 			modes[serial] = word;
-			JObject r = Status("100", "ok");
-			r["data"] = answer;
-			return r;
+			return Ok(answer);
 		}
 
 		// ---- VPN ----
