@@ -48,6 +48,9 @@ namespace RemoteAccess{
 
 		public void Error(string msg, Exception exception)
 		{
+			// The file is opened and written under the mutex, which is released even when that
+			// fails.
+			mtx.WaitOne();
 			try{
 				if (fs == null)
 				{
@@ -56,20 +59,19 @@ namespace RemoteAccess{
 				string logmsg = GetLogFormat("Error", exception == null ? msg : msg + " " + exception.Message);
 				if(logmsg!=null)
 				{
-					// If WriteLine throws, ReleaseMutex is skipped and the mutex stays held by
-					// this thread.
-					mtx.WaitOne();
 					sw.WriteLine(logmsg);
 					sw.Flush();
-					mtx.ReleaseMutex();
 				}
 			}catch(Exception ex){
 				Console.WriteLine(ex.Message);
+			}finally{
+				mtx.ReleaseMutex();
 			}
 		}
 
 		public void Info(string msg)
 		{
+			mtx.WaitOne();
 			try {
 				if (fs == null)
 				{
@@ -78,18 +80,19 @@ namespace RemoteAccess{
 				string logmsg = GetLogFormat("Info",msg);
 				if(logmsg!=null)
 				{
-					mtx.WaitOne();
 					sw.WriteLine(logmsg);
 					sw.Flush();
-					mtx.ReleaseMutex();
 				}
 			}catch(Exception ex){
 				Console.WriteLine(ex.Message);
+			}finally{
+				mtx.ReleaseMutex();
 			}
 		}
 
 		public void Warn(string msg)
 		{
+			mtx.WaitOne();
 			try{
 				if (fs == null)
 				{
@@ -98,13 +101,13 @@ namespace RemoteAccess{
 				string logmsg = GetLogFormat("Warn", msg);
 				if (logmsg != null)
 				{
-					mtx.WaitOne();
 					sw.WriteLine(logmsg);
 					sw.Flush();
-					mtx.ReleaseMutex();
 				}
 			}catch(Exception ex){
 				Console.WriteLine(ex.Message);
+			}finally{
+				mtx.ReleaseMutex();
 			}
 		}
 

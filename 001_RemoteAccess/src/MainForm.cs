@@ -527,7 +527,7 @@ namespace RemoteAccess
                     conInfo.index = iAddRow;
                     this.DataGridView_Device.Rows[iAddRow].Cells["deviceName"].Value = conInfo.devName;
                     this.DataGridView_Device.Rows[iAddRow].Cells["deviceID"].Value = conInfo.serialNumber;
-                    // Shows devDescr, which is null here unless DeviceInfo.xml supplies one.
+                    // Shows devDescr, which is empty here unless DeviceInfo.xml supplies one.
                     this.DataGridView_Device.Rows[iAddRow].Cells["deviceDescription"].Value = conInfo.devDescr;
                     this.DataGridView_Device.Rows[iAddRow].Cells["status"].Value = Resources.statusClose;
                     // "0" means no local link. "1" is set on a successful connect and is checked
@@ -753,7 +753,7 @@ namespace RemoteAccess
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message);
+                this.ShowLog(Tips.error, ex.Message);
             }
         }
 
@@ -829,7 +829,7 @@ namespace RemoteAccess
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message);
+                this.ShowLog(Tips.error, ex.Message);
             }
         }
 
@@ -1076,7 +1076,7 @@ namespace RemoteAccess
 			// Uses ReportProgress, so it works only on the worker while backgroundWorker_connect
 			// runs. On success it replaces the static token and returns 0; otherwise it returns
 			// -1. The body carries the same fixed hash as HASH.
-			string logoutRequestParameter = "{\"hash\":\"test\",\"name\":\"" + userName + "\",\"password\":\"" + password + "\"}";
+			string logoutRequestParameter = new JObject { ["hash"] = "test", ["name"] = userName, ["password"] = password }.ToString(Newtonsoft.Json.Formatting.None);
 			string LOGOUT_URL = BASE_URL + "/user/login";
 
 			string respStr = HttpTool.post(LOGOUT_URL, logoutRequestParameter);
@@ -1087,9 +1087,11 @@ namespace RemoteAccess
             }
             JObject respObj = JObject.Parse(respStr);
 
-			token = respObj["data"].ToString();
-			if (token != null)
+			// Only a reply with status 100 carries a token in data.
+			JToken data = (string)respObj["status"] == "100" ? respObj["data"] : null;
+			if (data != null)
 			{
+				token = data.ToString();
 				this.backgroundWorker_connect.ReportProgress(-1, Translate.GetEnglish("登录服务器成功!"));
 				return 0;
 			}
@@ -1219,11 +1221,12 @@ namespace RemoteAccess
                     }
                     else if(conInfo.plcmode == 4)
                     {
-                            // Answering No returns here after bSuccess was already cleared at the
-                            // top of Disconnect.
+                            // Answering No keeps the link, so bSuccess, cleared at the top of
+                            // Disconnect, is set again.
                             DialogResult result = MessageBox.Show(Translate.GetEnglish("请确认PLC软件已关闭，否则客户端可能无法正常释放虚拟串口！"), Translate.GetEnglish("提示"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
                         if (result == DialogResult.No)
                         {
+                            RemoteAccessHelper.bSuccess = true;
                             return;
                         }
 
@@ -1718,8 +1721,9 @@ namespace RemoteAccess
                                                     // session while the virtual server was still up, so
                                                     // the link is torn down.
                                                     this.ShowLog(Tips.error, Translate.GetEnglish("通信状态: 设备端异常，服务器已终止中继服务。"));
-                                                    // Disconnect acts on the grid's current row, not on
-                                                    // iAddRow.
+                                                    // Disconnect acts on the grid's current row, so the
+                                                    // link's row iAddRow is made current first.
+                                                    this.DataGridView_Device.CurrentCell = this.DataGridView_Device.Rows[iAddRow].Cells["deviceName"];
                                                     this.Disconnect();
                                                     RemoteAccessHelper.bSuccess = false;
                                                     return;
@@ -1774,10 +1778,11 @@ namespace RemoteAccess
 
                     // In mode 1, a worker thread that stopped while bSuccess is still set counts
                     // as a remote disconnect. The handler is called with null arguments, which it
-                    // does not read.
+                    // does not read, on the row the link was opened from.
                     if (true == RemoteAccessHelper.bSuccess && RemoteAccessHelper.bThreadRun == false)
                     {
                         this.ShowLog(Tips.normal, Translate.GetEnglish("客户连接已断开！"));
+                        this.DataGridView_Device.CurrentCell = this.DataGridView_Device.Rows[selRowIndex].Cells["deviceName"];
                         this.DisconnectToolStripMenuItem_Click(null, null);
                         RemoteAccessHelper.bSuccess = false;
                     }

@@ -234,6 +234,8 @@ public class SEC_Setup : Installer
 			Process p = new Process();
 			p.StartInfo = proc;
 			p.Start();
+			p.BeginOutputReadLine();
+			p.BeginErrorReadLine();
 
 			p.WaitForExit();
 			// Success here means the program started and exited. Its exit code is not read.
@@ -264,6 +266,8 @@ public class SEC_Setup : Installer
 			Process p = new Process();
 			p.StartInfo = proc;
 			p.Start();
+			p.BeginOutputReadLine();
+			p.BeginErrorReadLine();
 
 			p.WaitForExit();
 			ret = true;
@@ -294,6 +298,7 @@ public class SEC_Setup : Installer
 			Process p = new Process();
 			p.StartInfo = proc;
 			p.Start();
+			p.BeginErrorReadLine();
 
 			// Output is read to the end before WaitForExit. If the order were reversed, a child
 			// that filled the redirected pipe would block, and both processes would wait forever.
@@ -332,6 +337,7 @@ public class SEC_Setup : Installer
 			Process p = new Process();
 			p.StartInfo = proc;
 			p.Start();
+			p.BeginErrorReadLine();
 
 			string output = p.StandardOutput.ReadToEnd();
 			// check output
@@ -367,6 +373,7 @@ public class SEC_Setup : Installer
 			Process p = new Process();
 			p.StartInfo = proc;
 			p.Start();
+			p.BeginErrorReadLine();
 
 			string output = p.StandardOutput.ReadToEnd();
 			// check output
@@ -402,6 +409,7 @@ public class SEC_Setup : Installer
 			Process p = new Process();
 			p.StartInfo = proc;
 			p.Start();
+			p.BeginErrorReadLine();
 
 			string output = p.StandardOutput.ReadToEnd();
 			// check output
@@ -437,6 +445,7 @@ public class SEC_Setup : Installer
 			Process p = new Process();
 			p.StartInfo = proc;
 			p.Start();
+			p.BeginErrorReadLine();
 
 			string output = p.StandardOutput.ReadToEnd();
 			// check output
@@ -492,6 +501,8 @@ public class SEC_Setup : Installer
 			Process p = new Process();
 			p.StartInfo = proc;
 			p.Start();
+			p.BeginOutputReadLine();
+			p.BeginErrorReadLine();
 			// The flag is set once the process has started, so a failure later inside the
 			// installer still returns true.
 			ret = true;
@@ -506,6 +517,11 @@ public class SEC_Setup : Installer
 	}
 	private void UnsetupOpenVPN()
 	{
+		// Without vpn.dat the VPN folder is not known, and nothing is removed.
+		if (vpnpath == null)
+		{
+			return;
+		}
 		try
 		{
 			DirectoryInfo dir;
@@ -531,6 +547,8 @@ public class SEC_Setup : Installer
 			Process p = new Process();
 			p.StartInfo = proc;
 			p.Start();
+			p.BeginOutputReadLine();
+			p.BeginErrorReadLine();
 
 			p.WaitForExit();
 		}

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Configuration.Install;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using System.Xml;
 using Xunit;
 
@@ -94,6 +95,28 @@ namespace RemoteAccess.Tests
 			Assert.False(Directory.Exists(vpn));
 			s = StandInState();
 			Assert.Equal(new[] { "removed", "uninstalled", "false" }, new[] { s["driver"], s["service"], s["enabled"] });
+		}
+
+		[Fact]
+		public void UninstallWithoutVpnDatLeavesTheCurrentFolder()
+		{
+			Setup().Install(new Hashtable());
+			Directory.CreateDirectory(root + "config");
+			TestHost.Reset();
+			TestHost.AnswerMessageBox(DialogResult.OK);
+			string cwd = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = root;
+			try
+			{
+				Setup().Uninstall(null);
+			}
+			finally
+			{
+				Environment.CurrentDirectory = cwd;
+			}
+			Assert.False(Directory.Exists(target));
+			Assert.True(Directory.Exists(root + "config"));
+			Assert.Empty(TestHost.Messages);
 		}
 
 		[Fact]

@@ -81,6 +81,8 @@ namespace RemoteAccess.Tests
 			using (TcpClient c = new TcpClient("127.0.0.1", port))
 				Echo(c);
 			Assert.True(TestHost.Pump(() => !RemoteAccessHelper.bThreadRun, 5000));
+			Grid.CurrentCell = Grid[1, Gateway("1002").index];
+			TestHost.AnswerMessageBox(DialogResult.No);
 			Tick();
 			Assert.True(Logged("Sent: 5 bytes / Received: 5 bytes"));
 			Assert.True(Logged("Client connection closed!"));
@@ -126,6 +128,9 @@ namespace RemoteAccess.Tests
 			Assert.Equal("COM7", p.portName);
 			Assert.Equal("1", (string)((object[])((object[])p.statRemHosts)[0])[2]);
 			Assert.True(RemoteAccessHelper.bThreadRun);
+			Disconnect(DialogResult.No);
+			Assert.True(RemoteAccessHelper.bSuccess);
+			Assert.Equal("1", Status("1001"));
 			Disconnect(DialogResult.Yes, DialogResult.No);
 			Assert.Equal("0", Status("1001"));
 			Assert.Empty(SecPorts());
@@ -172,6 +177,7 @@ namespace RemoteAccess.Tests
 			Connect("1001", 0, "textBox_port", "COM6");
 			platform.Stop();
 			Assert.True(TestHost.Pump(() => (int)SecPorts().Single().portState == 3, 5000));
+			Grid.CurrentCell = Grid[1, Gateway("1002").index];
 			TestHost.AnswerMessageBox(DialogResult.No);
 			Tick();
 			Assert.True(Logged("the server has stopped the relay service"));
@@ -188,6 +194,12 @@ namespace RemoteAccess.Tests
 			Assert.NotEqual(first, MainForm.token);
 			Assert.True(Logged("Logged in to the server!"));
 			Disconnect();
+
+			MainForm.password = "wrong";
+			Answer<ServiceForm>("1003", 3);
+			TestHost.Call(form, "toolStripButton_service_Click", null, null);
+			Assert.True(TestHost.Pump(() => Logged("Server login failed.") && Grid.Enabled, 10000));
+			Assert.False(Logged("Session creation error"));
 
 			platform.Stop();
 			Answer<ServiceForm>("1003", 3);

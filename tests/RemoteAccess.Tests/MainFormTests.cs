@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using ElleRix.Helpers;
 using Newtonsoft.Json.Linq;
@@ -86,6 +87,12 @@ namespace RemoteAccess.Tests
 
 			string log = "ra-" + DateTime.Now.ToString("yyyy-MM") + ".log";
 			Assert.Contains("Found gateway:" + g["name"] + "/1005", ReadShared(log));
+
+			// A log that cannot be opened leaves the lock free for the next thread.
+			LogHelper lost = new LogHelper();
+			lost.SetPath(Path.Combine(Path.GetTempPath(), "no-log-" + Guid.NewGuid().ToString("N")) + "/");
+			lost.Info("first");
+			Assert.True(Task.Run(() => lost.Info("second")).Wait(5000));
 		}
 
 		[Fact]
