@@ -37,9 +37,9 @@ namespace RemoteAccess{
 				fname = "ra-" + sm + ".log";
 				// fpath is joined by plain concatenation, so it must end with a directory
 				// separator or the name runs into the folder name.
-				string fPath = fpath + fname;
+				string logFile = fpath + fname;
 				// Append mode creates the file if missing and adds to the end otherwise.
-				fs = File.Open(fPath,FileMode.Append);
+				fs = File.Open(logFile,FileMode.Append);
 				sw = new StreamWriter(fs);
 			}catch(Exception ex){
 				Console.WriteLine(ex.Message);
