@@ -418,7 +418,7 @@ namespace RemoteAccess
             return false;
         }
 
-        private void Get_Dev_List()
+        private void GetDeviceListOfTenant()
         {
             // This loader is used when tenantList answers 404. Its endpoint returns the array in
             // data at the top level rather than under result.
@@ -488,12 +488,12 @@ namespace RemoteAccess
                 if (jdata["lastContact"] != null)
                     conInfo.devLastTime = jdata["lastContact"].ToString();
 
-                JToken _jToken = jdata["deviceCondition"];
-                if (_jToken != null && _jToken.ToString() != null && _jToken.ToString().Length > 0)
+                JToken condition = jdata["deviceCondition"];
+                if (condition != null && condition.ToString() != null && condition.ToString().Length > 0)
                 {
                     // deviceCondition must be numeric when present. The value 1 selects the online
                     // icon.
-                    conInfo.devStatus = int.Parse(_jToken.ToString());
+                    conInfo.devStatus = int.Parse(condition.ToString());
                 }
 
                 if (jdata["version"] != null)
@@ -561,10 +561,10 @@ namespace RemoteAccess
 			string respStr = HttpTool.get(gfListUrl);
             if (respStr.StartsWith(HttpTool.HTTPERROR))
             {
-                // A 404 reply hands over to Get_Dev_List, which uses getDeviceListOfTenant.
+                // A 404 reply hands over to GetDeviceListOfTenant.
                 if (respStr.Contains("404"))
                 {
-                    Get_Dev_List();
+                    GetDeviceListOfTenant();
                     return;
                 }
                 
@@ -636,10 +636,10 @@ namespace RemoteAccess
                 if (jdata["lastContact"] != null)
                     conInfo.devLastTime = jdata["lastContact"].ToString();
 
-                JToken _jToken = jdata["deviceCondition"];
-                if (_jToken != null && _jToken.ToString() != null && _jToken.ToString().Length > 0)
+                JToken condition = jdata["deviceCondition"];
+                if (condition != null && condition.ToString() != null && condition.ToString().Length > 0)
 				{
-					conInfo.devStatus = int.Parse(_jToken.ToString());
+					conInfo.devStatus = int.Parse(condition.ToString());
 				}
 
                 if (jdata["version"] != null)
@@ -669,7 +669,7 @@ namespace RemoteAccess
                     conInfo.index = iAddRow;
                     this.DataGridView_Device.Rows[iAddRow].Cells["deviceName"].Value = conInfo.devName;
                     this.DataGridView_Device.Rows[iAddRow].Cells["deviceID"].Value = conInfo.serialNumber;
-                    // This loader shows raRemark as the description, while Get_Dev_List shows
+                    // This loader shows raRemark as the description, while GetDeviceListOfTenant shows
                     // devDescr.
                     this.DataGridView_Device.Rows[iAddRow].Cells["deviceDescription"].Value = conInfo.raRemark;
                     this.DataGridView_Device.Rows[iAddRow].Cells["status"].Value = Resources.statusClose;
@@ -1009,24 +1009,24 @@ namespace RemoteAccess
 			// Works on the current row. Callers fill serialConfig, plcType and localPort just
 			// before calling, so these checks pass only for rows configured since the last
 			// refresh.
-			int iAddRow = this.DataGridView_Device.CurrentRow.Index;
+			int rowIndex = this.DataGridView_Device.CurrentRow.Index;
 			this.toolStripStatusLabel_lastOperator.Text = Translate.GetEnglish("建立连接");
-			if (this.DataGridView_Device.Rows[iAddRow].Cells["deviceID"].Value == null)
+			if (this.DataGridView_Device.Rows[rowIndex].Cells["deviceID"].Value == null)
 			{
 				MessageBox.Show(Translate.GetEnglish("网关序列号为空，请检查网关列表是否有效！"));
 				return;
 			}
-			if (this.DataGridView_Device.Rows[iAddRow].Cells["serialConfig"].Value == null)
+			if (this.DataGridView_Device.Rows[rowIndex].Cells["serialConfig"].Value == null)
 			{
 				MessageBox.Show(Translate.GetEnglish("网关通信参数配置为空，请重新配置！"));
 				return;
 			}
-			if (this.DataGridView_Device.Rows[iAddRow].Cells["plcType"].Value == null)
+			if (this.DataGridView_Device.Rows[rowIndex].Cells["plcType"].Value == null)
 			{
 				MessageBox.Show(Translate.GetEnglish("网关型号配置为空，请重新配置！"));
 				return;
 			}
-			if (this.DataGridView_Device.Rows[iAddRow].Cells["localPort"].Value == null)
+			if (this.DataGridView_Device.Rows[rowIndex].Cells["localPort"].Value == null)
 			{
 				MessageBox.Show(Translate.GetEnglish("本地端口为空，请重新配置！"));
 				return;
@@ -1043,24 +1043,24 @@ namespace RemoteAccess
 				return;
 			}
 
-            ConnectionInformationHelper conGfInfo = null;
+            ConnectionInformationHelper gatewayInfo = null;
             string ssn = this.DataGridView_Device.CurrentRow.Cells["deviceID"].Value.ToString();
             foreach (ConnectionInformationHelper conInfo in conInfoList)
 			{
 				if (conInfo != null && conInfo.serialNumber.Equals(ssn))
 				{
-                    conGfInfo = conInfo;
+                    gatewayInfo = conInfo;
 					break;
 				}
 			}
-            if (conGfInfo == null)
+            if (gatewayInfo == null)
 				return;
 
             // Hands the row's cell collection to the connection record.
-            conGfInfo.cells = this.DataGridView_Device.Rows[iAddRow].Cells;
+            gatewayInfo.cells = this.DataGridView_Device.Rows[rowIndex].Cells;
 
-            string showTTY = this.DataGridView_Device.Rows[iAddRow].Cells["deviceName"].Value.ToString();
-            this.ShowLog(Tips.normal, showTTY + Translate.GetEnglish("开始建立连接..."));
+            string gatewayName = this.DataGridView_Device.Rows[rowIndex].Cells["deviceName"].Value.ToString();
+            this.ShowLog(Tips.normal, gatewayName + Translate.GetEnglish("开始建立连接..."));
 			
 			// The worker looks the gateway up again by serial. The grid stays disabled until
 			// RunWorkerCompleted.
@@ -1076,10 +1076,10 @@ namespace RemoteAccess
 			// Uses ReportProgress, so it works only on the worker while backgroundWorker_connect
 			// runs. On success it replaces the static token and returns 0; otherwise it returns
 			// -1. The body carries the same fixed hash as HASH.
-			string logoutRequestParameter = new JObject { ["hash"] = "test", ["name"] = userName, ["password"] = password }.ToString(Newtonsoft.Json.Formatting.None);
-			string LOGOUT_URL = BASE_URL + "/user/login";
+			string loginRequestParameter = new JObject { ["hash"] = "test", ["name"] = userName, ["password"] = password }.ToString(Newtonsoft.Json.Formatting.None);
+			string LOGIN_URL = BASE_URL + "/user/login";
 
-			string respStr = HttpTool.post(LOGOUT_URL, logoutRequestParameter);
+			string respStr = HttpTool.post(LOGIN_URL, loginRequestParameter);
             if (respStr.StartsWith(HttpTool.HTTPERROR))
             {
                 this.backgroundWorker_connect.ReportProgress(-2, Translate.GetEnglish("登录服务器异常！异常信息：") + respStr);
@@ -1140,7 +1140,7 @@ namespace RemoteAccess
 			this.toolStripProgressBar_operator.Visible = false;
 			this.toolStripStatusLabel_lastOperator.Text = Translate.GetEnglish("断开连接");
 			
-			int iAddRow = this.DataGridView_Device.CurrentRow.Index;
+			int rowIndex = this.DataGridView_Device.CurrentRow.Index;
 			string ssn = this.DataGridView_Device.CurrentRow.Cells["deviceID"].Value.ToString();
 			foreach (ConnectionInformationHelper conInfo in conInfoList)
 			{
@@ -1155,8 +1155,8 @@ namespace RemoteAccess
                         {
                             this.toolStripButton_service.Enabled = true;
                             this.toolStripButton_disconnect.Enabled = false;
-                            this.DataGridView_Device.Rows[iAddRow].Cells["status"].Value = Resources.statusClose;
-                            this.DataGridView_Device.Rows[iAddRow].Cells["status_text"].Value = "0";
+                            this.DataGridView_Device.Rows[rowIndex].Cells["status"].Value = Resources.statusClose;
+                            this.DataGridView_Device.Rows[rowIndex].Cells["status_text"].Value = "0";
                             this.ShowLog(Tips.normal, Translate.GetEnglish("断开连接成功！"));
                         }
                         else
@@ -1180,8 +1180,8 @@ namespace RemoteAccess
 							    }
 							    this.toolStripButton_service.Enabled = true;
 							    this.toolStripButton_disconnect.Enabled = false;
-							    this.DataGridView_Device.Rows[iAddRow].Cells["status"].Value = Resources.statusClose;
-							    this.DataGridView_Device.Rows[iAddRow].Cells["status_text"].Value = "0";
+							    this.DataGridView_Device.Rows[rowIndex].Cells["status"].Value = Resources.statusClose;
+							    this.DataGridView_Device.Rows[rowIndex].Cells["status_text"].Value = "0";
 							    ShowLog(Tips.normal, Translate.GetEnglish("断开连接成功！"));
 							    break;
 						    }
@@ -1213,8 +1213,8 @@ namespace RemoteAccess
 						this.ShowLog(Tips.normal, Translate.GetEnglish("断开连接成功！"));
                         this.toolStripButton_service.Enabled = true;
                         this.toolStripButton_disconnect.Enabled = false;
-                        this.DataGridView_Device.Rows[iAddRow].Cells["status"].Value = Resources.statusClose;
-                        this.DataGridView_Device.Rows[iAddRow].Cells["status_text"].Value = "0";
+                        this.DataGridView_Device.Rows[rowIndex].Cells["status"].Value = Resources.statusClose;
+                        this.DataGridView_Device.Rows[rowIndex].Cells["status_text"].Value = "0";
 
                         RemoteAccessHelper.bvpn = false;
                         break;
@@ -1243,8 +1243,8 @@ namespace RemoteAccess
                             }
                             this.toolStripButton_service.Enabled = true;
                             this.toolStripButton_disconnect.Enabled = false;
-                            this.DataGridView_Device.Rows[iAddRow].Cells["status"].Value = Resources.statusClose;
-                            this.DataGridView_Device.Rows[iAddRow].Cells["status_text"].Value = "0";
+                            this.DataGridView_Device.Rows[rowIndex].Cells["status"].Value = Resources.statusClose;
+                            this.DataGridView_Device.Rows[rowIndex].Cells["status_text"].Value = "0";
                             ShowLog(Tips.normal, Translate.GetEnglish("断开连接成功！"));
                         }
                         catch (Exception ex)
@@ -1265,8 +1265,8 @@ namespace RemoteAccess
                     {
                         this.toolStripButton_service.Enabled = true;
                         this.toolStripButton_disconnect.Enabled = false;
-                        this.DataGridView_Device.Rows[iAddRow].Cells["status"].Value = Resources.statusClose;
-                        this.DataGridView_Device.Rows[iAddRow].Cells["status_text"].Value = "0";
+                        this.DataGridView_Device.Rows[rowIndex].Cells["status"].Value = Resources.statusClose;
+                        this.DataGridView_Device.Rows[rowIndex].Cells["status_text"].Value = "0";
                     }
 					break;
 				}
@@ -1536,10 +1536,10 @@ namespace RemoteAccess
                         conInfo.devRegTime = jdata["lastRegister"].ToString();
                         conInfo.devLastTime = jdata["lastContact"].ToString();
 
-                        JToken _jToken = jdata["deviceCondition"];
-                        if (_jToken != null && _jToken.ToString() != null && _jToken.ToString().Length > 0)
+                        JToken condition = jdata["deviceCondition"];
+                        if (condition != null && condition.ToString() != null && condition.ToString().Length > 0)
                         {
-                            conInfo.devStatus = int.Parse(_jToken.ToString());
+                            conInfo.devStatus = int.Parse(condition.ToString());
                         }
                         //设备状态处理
                         this.DataGridView_Device.Rows[conInfo.index].Cells["devStatus"].Value = (conInfo.devStatus == 1 ? Resources.devOn : Resources.devOff);
@@ -1599,10 +1599,10 @@ namespace RemoteAccess
                                 for (int i = 0; i < itemArray.Length; i++)
                                 {
                                     int connId = (int)itemArray.GetValue(i);//connection data
-                                    SerialInfo conInfoGet = SecHelper.GetSerialInfoById(connId);
+                                    SerialInfo serialInfo = SecHelper.GetSerialInfoById(connId);
                                     // A record whose four port fields are all null ends the scan
                                     // of the remaining ids.
-                                    if (conInfoGet.portName == null && conInfoGet.portType == null && conInfoGet.portState == null && conInfoGet.portSettings == null)
+                                    if (serialInfo.portName == null && serialInfo.portType == null && serialInfo.portState == null && serialInfo.portSettings == null)
                                     {
                                         break;
                                     }
@@ -1610,63 +1610,63 @@ namespace RemoteAccess
                                     //当前连接状态.
                                     {
                                         //找到rowindex.
-                                        int iAddRow = -1;
+                                        int rowIndex = -1;
                                         foreach (DataGridViewRow dmRow in this.DataGridView_Device.Rows)
                                         {
                                             // A connection is tied to a grid row by matching its
                                             // port name with the localPort cell text. Without a
                                             // match nothing is reported for it.
-                                            if (dmRow.Cells["localPort"].Value != null && dmRow.Cells["localPort"].Value.ToString() == conInfoGet.portName.ToString())
+                                            if (dmRow.Cells["localPort"].Value != null && dmRow.Cells["localPort"].Value.ToString() == serialInfo.portName.ToString())
                                             {
-                                                iAddRow = dmRow.Index;
+                                                rowIndex = dmRow.Index;
                                                 break;
                                             }
                                         }
-                                        if (iAddRow >= 0)
+                                        if (rowIndex >= 0)
                                         {
                                             {
-                                                // bre means a real port. It stays true unless
+                                                // bReal means a real port. It stays true unless
                                                 // portType is exactly "Virtual".
-                                                bool bre = true;
+                                                bool bReal = true;
                                                 //打印串口连接状态
-                                                if (conInfoGet.portType != null)
+                                                if (serialInfo.portType != null)
                                                 {
-                                                    if (string.Compare(conInfoGet.portType.ToString(), "Real", StringComparison.CurrentCulture) == 0)
+                                                    if (string.Compare(serialInfo.portType.ToString(), "Real", StringComparison.CurrentCulture) == 0)
                                                     {
-                                                        bre = true;
+                                                        bReal = true;
                                                     }
-                                                    if (string.Compare(conInfoGet.portType.ToString(), "Virtual", StringComparison.CurrentCulture) == 0)
+                                                    if (string.Compare(serialInfo.portType.ToString(), "Virtual", StringComparison.CurrentCulture) == 0)
                                                     {
-                                                        bre = false;
+                                                        bReal = false;
                                                     }
                                                 }
                                                 // portState 1, 2 and 3 map to a text. Any other
                                                 // value leaves showState empty.
                                                 string showState = "";
-                                                if (conInfoGet.portState == null)
+                                                if (serialInfo.portState == null)
                                                 {
-                                                    showState = bre ? " Real N/A" : " Virtual Error";
+                                                    showState = bReal ? " Real N/A" : " Virtual Error";
                                                 }
-                                                else if ((int)conInfoGet.portState == 1)
+                                                else if ((int)serialInfo.portState == 1)
                                                 {
-                                                    showState = bre ? " Real N/A" : " Virtual Created";
+                                                    showState = bReal ? " Real N/A" : " Virtual Created";
                                                 }
-                                                else if ((int)conInfoGet.portState == 2)
+                                                else if ((int)serialInfo.portState == 2)
                                                 {
-                                                    showState = bre ? " Real " : " Virtual ";
+                                                    showState = bReal ? " Real " : " Virtual ";
                                                 }
-                                                else if ((int)conInfoGet.portState == 3)
+                                                else if ((int)serialInfo.portState == 3)
                                                 {
-                                                    showState = bre ? " Real Closed" : " Virtual Closed";
+                                                    showState = bReal ? " Real Closed" : " Virtual Closed";
                                                 }
                                                 strStatus += showState;
                                             }
                                             //画上服务器通信状态
-                                            if (Convert.ToInt32(conInfoGet.connectionType) == (int)CONNECTION_TYPE.CONNECTION_TYPE_SERVER)
+                                            if (Convert.ToInt32(serialInfo.connectionType) == (int)CONNECTION_TYPE.CONNECTION_TYPE_SERVER)
                                             {
-                                                String showState = conInfoGet.protoType.ToString() + " Server " + conInfoGet.incomePort.ToString();
+                                                String showState = serialInfo.protoType.ToString() + " Server " + serialInfo.incomePort.ToString();
                                                 int state;
-                                                state = Int32.Parse(conInfoGet.serverState.ToString());
+                                                state = Int32.Parse(serialInfo.serverState.ToString());
                                                 if (state == (int)SRV_STATE.SRV_STATE_DISCONNECTED)
                                                 {
                                                     showState = showState + " Disconnected";
@@ -1690,9 +1690,9 @@ namespace RemoteAccess
 
                                             }
                                             //打印当前客户端数量
-                                            if (Convert.ToInt32(conInfoGet.connectionType) == (int)CONNECTION_TYPE.CONNECTION_TYPE_SERVER)
+                                            if (Convert.ToInt32(serialInfo.connectionType) == (int)CONNECTION_TYPE.CONNECTION_TYPE_SERVER)
                                             {
-                                                string showState = "Active connections: " + conInfoGet.statSrvActiveConn.ToString() + " / " + conInfoGet.maxConnections.ToString();
+                                                string showState = "Active connections: " + serialInfo.statSrvActiveConn.ToString() + " / " + serialInfo.maxConnections.ToString();
                                             }
                                             //get udp client counts
                                             else
@@ -1701,12 +1701,12 @@ namespace RemoteAccess
                                                 // record must be an object[] with at least three
                                                 // entries and a string at index 2.
                                                 int count = 0;
-                                                if (conInfoGet.statRemHosts != null && conInfoGet.statRemHosts.GetType().IsArray)
+                                                if (serialInfo.statRemHosts != null && serialInfo.statRemHosts.GetType().IsArray)
                                                 {
-                                                    Array array_statRemHosts = (Array)conInfoGet.statRemHosts;
-                                                    for (int j = 0; j < array_statRemHosts.Length; j++)
+                                                    Array remoteHosts = (Array)serialInfo.statRemHosts;
+                                                    for (int j = 0; j < remoteHosts.Length; j++)
                                                     {
-                                                        object[] record = (object[])array_statRemHosts.GetValue(j);
+                                                        object[] record = (object[])remoteHosts.GetValue(j);
                                                         String active = (String)record[2];
                                                         if (string.Compare(active.ToString(), "1", StringComparison.CurrentCulture) == 0)
                                                         {
@@ -1722,18 +1722,18 @@ namespace RemoteAccess
                                                     // the link is torn down.
                                                     this.ShowLog(Tips.error, Translate.GetEnglish("通信状态: 设备端异常，服务器已终止中继服务。"));
                                                     // Disconnect acts on the grid's current row, so the
-                                                    // link's row iAddRow is made current first.
-                                                    this.DataGridView_Device.CurrentCell = this.DataGridView_Device.Rows[iAddRow].Cells["deviceName"];
+                                                    // link's row is made current first.
+                                                    this.DataGridView_Device.CurrentCell = this.DataGridView_Device.Rows[rowIndex].Cells["deviceName"];
                                                     this.Disconnect();
                                                     RemoteAccessHelper.bSuccess = false;
                                                     return;
                                                 }
-                                                this.DataGridView_Device.Rows[iAddRow].Cells["status"].Value = Resources.statusOK;
+                                                this.DataGridView_Device.Rows[rowIndex].Cells["status"].Value = Resources.statusOK;
                                             }
 
                                             //打印详细数据统计信息
                                             String bruttoCounts;
-                                            bruttoCounts = Translate.GetEnglish("发送: ") + conInfoGet.statSent.ToString() + Translate.GetEnglish(" bytes / 接收: ") + conInfoGet.statRecv.ToString() + " bytes";
+                                            bruttoCounts = Translate.GetEnglish("发送: ") + serialInfo.statSent.ToString() + Translate.GetEnglish(" bytes / 接收: ") + serialInfo.statRecv.ToString() + " bytes";
                                             
                                             strStatus = strStatus + " || " + bruttoCounts;
                                             this.ShowLog(Tips.normal, strStatus);
@@ -1833,8 +1833,8 @@ namespace RemoteAccess
 		{
 			if (this.DataGridView_Device.Columns[e.ColumnIndex].Name == "btncol")
 			{
-				int iAddRow = e.RowIndex;
-				string ssn = this.DataGridView_Device.Rows[iAddRow].Cells["deviceID"].Value.ToString();
+				int rowIndex = e.RowIndex;
+				string ssn = this.DataGridView_Device.Rows[rowIndex].Cells["deviceID"].Value.ToString();
 				foreach (ConnectionInformationHelper conInfo in conInfoList)
 				{
 					if (conInfo.serialNumber.Equals(ssn))
@@ -1965,11 +1965,11 @@ namespace RemoteAccess
                         }
                     }
 
-                    ServiceForm f1 = new ServiceForm(BASE_URL, token, conInfo, string.IsNullOrEmpty(tenantname));
-                    f1.StartPosition = FormStartPosition.CenterParent;
-                    f1.ShowDialog();
+                    ServiceForm serviceForm = new ServiceForm(BASE_URL, token, conInfo, string.IsNullOrEmpty(tenantname));
+                    serviceForm.StartPosition = FormStartPosition.CenterParent;
+                    serviceForm.ShowDialog();
 
-                    if (f1.DialogResult != DialogResult.OK)
+                    if (serviceForm.DialogResult != DialogResult.OK)
                     {
                         this.ShowLog(Tips.normal, Translate.GetEnglish("取消连接！"));
                         return;
@@ -2009,7 +2009,7 @@ namespace RemoteAccess
                                 this.ShowLog(Tips.error, Translate.GetEnglish("获取空闲VPN服务器失败."));
                                 return;
 							}
-							f1.SetVPNConfig();
+							serviceForm.SetVPNConfig();
 						}
 						else if(iVpnVersion == 1)
 						{
@@ -2117,21 +2117,21 @@ namespace RemoteAccess
                 bool rf2 = false;
                 int indexId1 = e.RowIndex1;
                 int indexId2 = e.RowIndex2;
-                string _name1 = this.DataGridView_Device.Rows[indexId1].Cells["deviceID"].Value.ToString();
-                string _name2 = this.DataGridView_Device.Rows[indexId2].Cells["deviceID"].Value.ToString();
+                string serial1 = this.DataGridView_Device.Rows[indexId1].Cells["deviceID"].Value.ToString();
+                string serial2 = this.DataGridView_Device.Rows[indexId2].Cells["deviceID"].Value.ToString();
                 e.SortResult = 0;
                 foreach (ConnectionInformationHelper conInfo in conInfoList)
                 {
                     if (conInfo != null)
                     {
-                        if (_name1 == conInfo.serialNumber)
+                        if (serial1 == conInfo.serialNumber)
                         {
                             // Each comparison writes the two rows' current indices into
                             // conInfo.index; DataGridView_Device_Sorted sets the final links.
                             conInfo.index = indexId1;
                             rf1 = true;
                         }
-                        else if (_name2 == conInfo.serialNumber)
+                        else if (serial2 == conInfo.serialNumber)
                         {
                             conInfo.index = indexId2;
                             rf2 = true;
@@ -2151,14 +2151,14 @@ namespace RemoteAccess
                 bool rf2 = false;
                 int indexId1 = e.RowIndex1;
                 int indexId2 = e.RowIndex2;
-                string _name1 = this.DataGridView_Device.Rows[indexId1].Cells["deviceID"].Value.ToString();
-                string _name2 = this.DataGridView_Device.Rows[indexId2].Cells["deviceID"].Value.ToString();
+                string serial1 = this.DataGridView_Device.Rows[indexId1].Cells["deviceID"].Value.ToString();
+                string serial2 = this.DataGridView_Device.Rows[indexId2].Cells["deviceID"].Value.ToString();
                 e.SortResult = 0;
                 foreach (ConnectionInformationHelper conInfo in conInfoList.ToArray())
                 {
                     if (conInfo != null)
                     {
-                        if (_name1 == conInfo.serialNumber)
+                        if (serial1 == conInfo.serialNumber)
                         {
                             // An online row compares greater. When both are online, the result
                             // depends on which comes first in conInfoList; two offline rows
@@ -2170,7 +2170,7 @@ namespace RemoteAccess
                             conInfo.index = indexId1;
                             rf1 = true;
                         }
-                        else if (_name2 == conInfo.serialNumber)
+                        else if (serial2 == conInfo.serialNumber)
                         {
                             if (conInfo.devStatus == 1)
                             {
@@ -2308,11 +2308,11 @@ namespace RemoteAccess
                             Translate.GetEnglish("警告"), MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                     }
 
-                    FormMaintenace f1 = new FormMaintenace(conInfo);
-                        f1.StartPosition = FormStartPosition.CenterParent;
-                    f1.ShowDialog();
+                    FormMaintenace maintenanceForm = new FormMaintenace(conInfo);
+                    maintenanceForm.StartPosition = FormStartPosition.CenterParent;
+                    maintenanceForm.ShowDialog();
 
-                    if (f1.DialogResult != DialogResult.OK)
+                    if (maintenanceForm.DialogResult != DialogResult.OK)
                     {
                         this.ShowLog(Tips.normal, Translate.GetEnglish("取消连接！"));
                         return;
@@ -2349,10 +2349,10 @@ namespace RemoteAccess
                 MultiLanguage.LoadAll(f);
             }
 
-            Configuration cfa = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             // The "icon" key must exist in appSettings, since a missing key throws here; the title
             // below is checked first.
-            String iconPath = cfa.AppSettings.Settings["icon"].Value;
+            String iconPath = config.AppSettings.Settings["icon"].Value;
             if (!string.IsNullOrEmpty(iconPath))
             {
                 if (File.Exists(iconPath))
@@ -2361,9 +2361,9 @@ namespace RemoteAccess
                 }
             }
 
-            if (cfa.AppSettings.Settings["title"] != null && cfa.AppSettings.Settings["title"].Value != null)
+            if (config.AppSettings.Settings["title"] != null && config.AppSettings.Settings["title"].Value != null)
             {
-                this.Text = cfa.AppSettings.Settings["title"].Value;
+                this.Text = config.AppSettings.Settings["title"].Value;
             }
         }
 
@@ -2443,7 +2443,7 @@ namespace RemoteAccess
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
             this.toolStripButton_clearLog = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton_saveLog = new System.Windows.Forms.ToolStripButton();
-            this.toolStripSplitButton1 = new System.Windows.Forms.ToolStripSeparator();
+            this.toolStripSeparator3 = new System.Windows.Forms.ToolStripSeparator();
             this.configStripButton1 = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton_findDevice = new System.Windows.Forms.ToolStripButton();
             this.searchDevBtn = new System.Windows.Forms.ToolStripButton();
@@ -2611,7 +2611,7 @@ namespace RemoteAccess
             this.toolStripSeparator2,
             this.toolStripButton_clearLog,
             this.toolStripButton_saveLog,
-            this.toolStripSplitButton1,
+            this.toolStripSeparator3,
             this.configStripButton1,
             this.toolStripButton_findDevice,
             this.searchDevBtn,
@@ -2684,10 +2684,10 @@ namespace RemoteAccess
             this.toolStripButton_saveLog.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageAboveText;
             this.toolStripButton_saveLog.Click += new System.EventHandler(this.SaveLogToolStripMenuItem_Click);
             // 
-            // toolStripSplitButton1
+            // toolStripSeparator3
             // 
-            this.toolStripSplitButton1.Name = "toolStripSplitButton1";
-            this.toolStripSplitButton1.Size = new System.Drawing.Size(6, 44);
+            this.toolStripSeparator3.Name = "toolStripSeparator3";
+            this.toolStripSeparator3.Size = new System.Drawing.Size(6, 44);
             // 
             // configStripButton1
             //
@@ -2943,7 +2943,7 @@ namespace RemoteAccess
         private System.Windows.Forms.DataGridViewImageColumn tip;
         private System.Windows.Forms.DataGridViewTextBoxColumn timestamp;
         private System.Windows.Forms.DataGridViewTextBoxColumn message;
-        private System.Windows.Forms.ToolStripSeparator toolStripSplitButton1;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator3;
         private System.Windows.Forms.ToolStripButton toolStripButton_clearLog;
         private System.Windows.Forms.ToolStripButton toolStripButton_saveLog;
         private System.Windows.Forms.ToolStripButton toolStripButton_about;
