@@ -131,10 +131,8 @@ namespace RemoteAccess
             token = Form_Login.token;
             tenantname = Form_Login.tenantEname;
 
-            {
-                userName = Form_Login.userName;
-                password = Form_Login.password;
-            }
+            userName = Form_Login.userName;
+            password = Form_Login.password;
 
             // An empty tenant name marks an account that may add gateways by hand and always sees
             // maintenance.
@@ -168,7 +166,7 @@ namespace RemoteAccess
             //一次性保存sshvpn路径.
             VPNHelper.SaveVpnPath();
             //设置当前版本
-            currVersion = string.Format("{0}", AssemblyVersion);
+            currVersion = AssemblyVersion;
             //获取更新信息.
             this.SearchToolStripMenuItem_Click(sender, e);
             // Fills bDiffVersion and the tip fields. The timer shows the prompt from them on its
@@ -422,7 +420,6 @@ namespace RemoteAccess
         {
             // This loader is used when tenantList answers 404. Its endpoint returns the array in
             // data at the top level rather than under result.
-            string[] response = new string[4];
             string url;
             // HASH and deviceType 2 are fixed, so only type 2 gateways are requested.
             url = BASE_URL + "/devicelist/getDeviceListOfTenant?token=" + token + "&hash=" + HASH + "&deviceType=" + 2;
@@ -435,10 +432,10 @@ namespace RemoteAccess
             }
 
             JObject jsonObj = (JObject)JsonConvert.DeserializeObject(respStr);
-            response[3] = jsonObj["status"].ToString();
-            if (response[3] != "100")
+            string statusCode = jsonObj["status"].ToString();
+            if (statusCode != "100")
             {
-                switch (response[3])
+                switch (statusCode)
                 {
                     case "101":
                         {
@@ -452,7 +449,7 @@ namespace RemoteAccess
                         }
                     default:
                         {
-                            this.ShowLog(Tips.error, Translate.GetEnglish("请求网关列表的过程出现未知错误！错误代码") + response[3] + Translate.GetEnglish(",请重启客户端，重新登录。"));
+                            this.ShowLog(Tips.error, Translate.GetEnglish("请求网关列表的过程出现未知错误！错误代码") + statusCode + Translate.GetEnglish(",请重启客户端，重新登录。"));
                             break;
                         }
                 }
@@ -533,7 +530,6 @@ namespace RemoteAccess
                     // "0" means no local link. "1" is set on a successful connect and is checked
                     // before refresh and reconfiguration.
                     this.DataGridView_Device.Rows[iAddRow].Cells["status_text"].Value = "0";
-                    this.DataGridView_Device.Rows[iAddRow].Cells["devStatus"].Value = Resources.devOff;
                     this.DataGridView_Device.Rows[iAddRow].Cells["devStatus"].Value = (conInfo.devStatus == 1 ? Resources.devOn : Resources.devOff);
                 }
             }
@@ -557,7 +553,6 @@ namespace RemoteAccess
             else
                 return;
 
-			string[] response = new string[4];
 			string respStr = HttpTool.get(gfListUrl);
             if (respStr.StartsWith(HttpTool.HTTPERROR))
             {
@@ -574,10 +569,10 @@ namespace RemoteAccess
             }
 
 			JObject jsonObj = (JObject)JsonConvert.DeserializeObject(respStr);
-			response[3] = jsonObj["status"].ToString();
-			if (response[3] != "100")
+			string statusCode = jsonObj["status"].ToString();
+			if (statusCode != "100")
 			{
-				switch (response[3])
+				switch (statusCode)
 				{
 					case "101":
 						{
@@ -591,7 +586,7 @@ namespace RemoteAccess
 						}
 					default:
 						{
-							this.ShowLog(Tips.error, Translate.GetEnglish("请求网关列表的过程出现未知错误！错误代码") + response[3] + Translate.GetEnglish(",请重启客户端，重新登录。"));
+							this.ShowLog(Tips.error, Translate.GetEnglish("请求网关列表的过程出现未知错误！错误代码") + statusCode + Translate.GetEnglish(",请重启客户端，重新登录。"));
 							break;
 						}
 				}
@@ -674,7 +669,6 @@ namespace RemoteAccess
                     this.DataGridView_Device.Rows[iAddRow].Cells["deviceDescription"].Value = conInfo.raRemark;
                     this.DataGridView_Device.Rows[iAddRow].Cells["status"].Value = Resources.statusClose;
                     this.DataGridView_Device.Rows[iAddRow].Cells["status_text"].Value = "0";
-                    this.DataGridView_Device.Rows[iAddRow].Cells["devStatus"].Value = Resources.devOff;
                     this.DataGridView_Device.Rows[iAddRow].Cells["devStatus"].Value = (conInfo.devStatus == 1 ? Resources.devOn : Resources.devOff);
                 }
             }
@@ -1075,8 +1069,8 @@ namespace RemoteAccess
 		{
 			// Uses ReportProgress, so it works only on the worker while backgroundWorker_connect
 			// runs. On success it replaces the static token and returns 0; otherwise it returns
-			// -1. The body carries the same fixed hash as HASH.
-			string loginRequestParameter = new JObject { ["hash"] = "test", ["name"] = userName, ["password"] = password }.ToString(Newtonsoft.Json.Formatting.None);
+			// -1.
+			string loginRequestParameter = new JObject { ["hash"] = HASH, ["name"] = userName, ["password"] = password }.ToString(Newtonsoft.Json.Formatting.None);
 			string LOGIN_URL = BASE_URL + "/user/login";
 
 			string respStr = HttpTool.post(LOGIN_URL, loginRequestParameter);
@@ -1476,7 +1470,6 @@ namespace RemoteAccess
             // list loaders. Any exception ends the pass and goes to the console.
             try
             {
-                string[] response = new string[4];
                 string url = BASE_URL + "/devicelist/getDeviceListOfTenant?token=" + token + "&hash=" + HASH + "&deviceType=" + 2;
                 string respStr = HttpTool.get(url);
                 if (respStr.StartsWith(HttpTool.HTTPERROR))
@@ -1486,10 +1479,10 @@ namespace RemoteAccess
                 }
 
                 JObject jsonObj = (JObject)JsonConvert.DeserializeObject(respStr);
-                response[3] = jsonObj["status"].ToString();
-                if (response[3] != "100")
+                string statusCode = jsonObj["status"].ToString();
+                if (statusCode != "100")
                 {
-                    switch (response[3])
+                    switch (statusCode)
                     {
                         case "101":
                             {
@@ -1503,7 +1496,7 @@ namespace RemoteAccess
                             }
                         default:
                             {
-                                glog.Error(Translate.GetEnglish("更新网关状态，请求网关列表的过程出现未知错误！错误代码") + response[3] + Translate.GetEnglish("，请重启客户端，重新登录。"), null);
+                                glog.Error(Translate.GetEnglish("更新网关状态，请求网关列表的过程出现未知错误！错误代码") + statusCode + Translate.GetEnglish("，请重启客户端，重新登录。"), null);
                                 break;
                             }
                     }
@@ -1665,8 +1658,7 @@ namespace RemoteAccess
                                             if (Convert.ToInt32(serialInfo.connectionType) == (int)CONNECTION_TYPE.CONNECTION_TYPE_SERVER)
                                             {
                                                 String showState = serialInfo.protoType.ToString() + " Server " + serialInfo.incomePort.ToString();
-                                                int state;
-                                                state = Int32.Parse(serialInfo.serverState.ToString());
+                                                int state = Int32.Parse(serialInfo.serverState.ToString());
                                                 if (state == (int)SRV_STATE.SRV_STATE_DISCONNECTED)
                                                 {
                                                     showState = showState + " Disconnected";
@@ -1708,7 +1700,7 @@ namespace RemoteAccess
                                                     {
                                                         object[] record = (object[])remoteHosts.GetValue(j);
                                                         String active = (String)record[2];
-                                                        if (string.Compare(active.ToString(), "1", StringComparison.CurrentCulture) == 0)
+                                                        if (string.Compare(active, "1", StringComparison.CurrentCulture) == 0)
                                                         {
                                                             count++;
                                                         }
@@ -1732,8 +1724,7 @@ namespace RemoteAccess
                                             }
 
                                             //打印详细数据统计信息
-                                            String bruttoCounts;
-                                            bruttoCounts = Translate.GetEnglish("发送: ") + serialInfo.statSent.ToString() + Translate.GetEnglish(" bytes / 接收: ") + serialInfo.statRecv.ToString() + " bytes";
+                                            String bruttoCounts = Translate.GetEnglish("发送: ") + serialInfo.statSent.ToString() + Translate.GetEnglish(" bytes / 接收: ") + serialInfo.statRecv.ToString() + " bytes";
                                             
                                             strStatus = strStatus + " || " + bruttoCounts;
                                             this.ShowLog(Tips.normal, strStatus);
@@ -2396,7 +2387,6 @@ namespace RemoteAccess
                 this.DataGridView_Device.Rows[iAddRow].Cells["deviceDescription"].Value = Translate.GetEnglish("手动添加网关，刷新后消失");
                 this.DataGridView_Device.Rows[iAddRow].Cells["status"].Value = Resources.statusClose;
                 this.DataGridView_Device.Rows[iAddRow].Cells["status_text"].Value = "0";
-                this.DataGridView_Device.Rows[iAddRow].Cells["devStatus"].Value = Resources.statusClose;
                 // devStatus stays 0 here, so the cell shows statusClose.
                 this.DataGridView_Device.Rows[iAddRow].Cells["devStatus"].Value = (conInfo.devStatus == 1 ? Resources.statusOK : Resources.statusClose);
 
@@ -2630,7 +2620,7 @@ namespace RemoteAccess
             // 
             this.toolStripButton_service.AutoSize = false;
             this.toolStripButton_service.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButton_service.Image = ((System.Drawing.Image)(RemoteAccess.Properties.Resources.connectEnable));
+            this.toolStripButton_service.Image = Resources.connectEnable;
             this.toolStripButton_service.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             this.toolStripButton_service.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.toolStripButton_service.Name = "toolStripButton_service";
@@ -2644,7 +2634,7 @@ namespace RemoteAccess
             this.toolStripButton_disconnect.AutoSize = false;
             this.toolStripButton_disconnect.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
             this.toolStripButton_disconnect.Enabled = false;
-            this.toolStripButton_disconnect.Image = ((System.Drawing.Image)(RemoteAccess.Properties.Resources.disconnectedEnable));
+            this.toolStripButton_disconnect.Image = Resources.disconnectedEnable;
             this.toolStripButton_disconnect.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             this.toolStripButton_disconnect.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.toolStripButton_disconnect.Name = "toolStripButton_disconnect";
@@ -2662,7 +2652,7 @@ namespace RemoteAccess
             // 
             this.toolStripButton_clearLog.AutoSize = false;
             this.toolStripButton_clearLog.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButton_clearLog.Image = ((System.Drawing.Image)(RemoteAccess.Properties.Resources.clearLog));
+            this.toolStripButton_clearLog.Image = Resources.clearLog;
             this.toolStripButton_clearLog.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             this.toolStripButton_clearLog.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.toolStripButton_clearLog.Name = "toolStripButton_clearLog";
@@ -2675,7 +2665,7 @@ namespace RemoteAccess
             // 
             this.toolStripButton_saveLog.AutoSize = false;
             this.toolStripButton_saveLog.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButton_saveLog.Image = ((System.Drawing.Image)(Properties.Resources.saveLog));
+            this.toolStripButton_saveLog.Image = Resources.saveLog;
             this.toolStripButton_saveLog.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             this.toolStripButton_saveLog.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.toolStripButton_saveLog.Name = "toolStripButton_saveLog";
@@ -2693,7 +2683,7 @@ namespace RemoteAccess
             //
             this.configStripButton1.AutoSize = false;
             this.configStripButton1.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.configStripButton1.Image = ((System.Drawing.Image)(Properties.Resources.settingEnable));
+            this.configStripButton1.Image = Resources.settingEnable;
             this.configStripButton1.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             this.configStripButton1.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.configStripButton1.Name = "configStripButton1";
@@ -2705,7 +2695,7 @@ namespace RemoteAccess
             // 
             this.toolStripButton_findDevice.AutoSize = false;
             this.toolStripButton_findDevice.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButton_findDevice.Image = ((System.Drawing.Image)(RemoteAccess.Properties.Resources.search));
+            this.toolStripButton_findDevice.Image = Resources.search;
             this.toolStripButton_findDevice.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             this.toolStripButton_findDevice.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.toolStripButton_findDevice.Name = "toolStripButton_findDevice";
@@ -2735,7 +2725,7 @@ namespace RemoteAccess
             // maintenance
             //
             this.maintenance.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.maintenance.Image = ((System.Drawing.Image)(Properties.Resources.maintenace));
+            this.maintenance.Image = Resources.maintenace;
             this.maintenance.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             this.maintenance.Name = "maintenance";
             this.maintenance.Size = new System.Drawing.Size(28, 41);
@@ -2746,7 +2736,7 @@ namespace RemoteAccess
             // toolStripButtonAddGateway
             // 
             this.toolStripButtonAddGateway.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButtonAddGateway.Image = ((System.Drawing.Image)(Properties.Resources.add));
+            this.toolStripButtonAddGateway.Image = Resources.add;
             this.toolStripButtonAddGateway.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             this.toolStripButtonAddGateway.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.toolStripButtonAddGateway.Name = "toolStripButtonAddGateway";
@@ -2760,7 +2750,7 @@ namespace RemoteAccess
             // 
             this.toolStripButton_about.AutoSize = false;
             this.toolStripButton_about.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButton_about.Image = ((System.Drawing.Image)(RemoteAccess.Properties.Resources.about));
+            this.toolStripButton_about.Image = Resources.about;
             this.toolStripButton_about.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             this.toolStripButton_about.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.toolStripButton_about.Name = "toolStripButton_about";

@@ -48,7 +48,7 @@ namespace RemoteAccess
 			string baseUrl = textBox_url.Text.Trim().TrimEnd('/');
 			string loginUrl = baseUrl + "/user/login";
 			// The same body as MainForm.LoginServer.
-			string body = new JObject { ["hash"] = "test", ["name"] = user, ["password"] = pass }.ToString(Newtonsoft.Json.Formatting.None);
+			string body = new JObject { ["hash"] = MainForm.HASH, ["name"] = user, ["password"] = pass }.ToString(Newtonsoft.Json.Formatting.None);
 			string resp = HttpTool.post(loginUrl, body);
 			if (resp.StartsWith(HttpTool.HTTPERROR))
 			{
