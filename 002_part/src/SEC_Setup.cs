@@ -38,7 +38,7 @@ public class SEC_Setup : Installer
 				}
 			}
 		}
-		catch(Exception ex){}
+		catch(Exception){}
 		finally
 		{
 			if (sr != null) sr.Close();
@@ -88,7 +88,7 @@ public class SEC_Setup : Installer
 
 	private string vpnuninst = "Uninstall.exe";
 
-	private int type = 64;
+	private int osBit = 64;
 
 	public override void Install(IDictionary savedState)
 	{
@@ -128,10 +128,10 @@ public class SEC_Setup : Installer
 		// The 32-bit package is used only for an exact 32 and the 64-bit one only for an exact 64.
 		// Any other width leaves vpnprog null, so starting the VPN installer throws and the
 		// failure is shown in a message box.
-		type = SEC_Setup.GetOSBit();
-		if (type == 32)
+		osBit = SEC_Setup.GetOSBit();
+		if (osBit == 32)
 			vpnprog = targetDir + vpnx86;
-		else if (type == 64)
+		else if (osBit == 64)
 			vpnprog = targetDir + vpnx64;
 
 		// The VPN install result is not saved, so Commit never undoes the install because of it.
@@ -203,7 +203,7 @@ public class SEC_Setup : Installer
 			dir = new DirectoryInfo(targetDir);
 			dir.Delete(true);
 		}
-		catch (Exception ex) {}
+		catch (Exception) {}
 
 		// This runs after targetDir is gone and relies only on vpnpath, which was read earlier.
 		UnsetupOpenVPN();
@@ -252,10 +252,9 @@ public class SEC_Setup : Installer
 		bool ret = false;
 		try
 		{
-			string args = "/U";
 			ProcessStartInfo proc = new ProcessStartInfo();
 			proc.FileName = drvprog;
-			proc.Arguments = args;
+			proc.Arguments = "/U";
 			proc.RedirectStandardInput = true;
 			proc.RedirectStandardOutput = true;
 			proc.RedirectStandardError = true;
@@ -323,10 +322,9 @@ public class SEC_Setup : Installer
 		bool ret = false;
 		try
 		{
-			string args = "install";
 			ProcessStartInfo proc = new ProcessStartInfo();
 			proc.FileName = svcprog;
-			proc.Arguments = args;
+			proc.Arguments = "install";
 			proc.RedirectStandardInput = true;
 			proc.RedirectStandardOutput = true;
 			proc.RedirectStandardError = true;
@@ -359,10 +357,9 @@ public class SEC_Setup : Installer
 		bool ret = false;
 		try
 		{
-			string args = "uninstall";
 			ProcessStartInfo proc = new ProcessStartInfo();
 			proc.FileName = svcprog;
-			proc.Arguments = args;
+			proc.Arguments = "uninstall";
 			proc.RedirectStandardInput = true;
 			proc.RedirectStandardOutput = true;
 			proc.RedirectStandardError = true;
@@ -395,10 +392,9 @@ public class SEC_Setup : Installer
 		bool ret = false;
 		try
 		{
-			string args = "enable";
 			ProcessStartInfo proc = new ProcessStartInfo();
 			proc.FileName = svcprog;
-			proc.Arguments = args;
+			proc.Arguments = "enable";
 			proc.RedirectStandardInput = true;
 			proc.RedirectStandardOutput = true;
 			proc.RedirectStandardError = true;
@@ -431,10 +427,9 @@ public class SEC_Setup : Installer
 		bool ret = false;
 		try
 		{
-			string args = "disable";
 			ProcessStartInfo proc = new ProcessStartInfo();
 			proc.FileName = svcprog;
-			proc.Arguments = args;
+			proc.Arguments = "disable";
 			proc.RedirectStandardInput = true;
 			proc.RedirectStandardOutput = true;
 			proc.RedirectStandardError = true;
@@ -533,11 +528,10 @@ public class SEC_Setup : Installer
 				dir = new DirectoryInfo(vpnpath + @"config");
 				dir.Delete(true);
 			}
-			catch (Exception ex) {}
+			catch (Exception) {}
 
-			string uninstOpenVPN = vpnpath + vpnuninst;
 			ProcessStartInfo proc = new ProcessStartInfo();
-			proc.FileName = uninstOpenVPN;
+			proc.FileName = vpnpath + vpnuninst;
 			proc.RedirectStandardInput = true;
 			proc.RedirectStandardOutput = true;
 			proc.RedirectStandardError = true;
