@@ -52,9 +52,9 @@ namespace RemoteAccess
 
         public enum DeviceMode
         {
-        DMODE_DA = 0,
-        DMODE_RA = 1,
-    }
+            DMODE_DA = 0,
+            DMODE_RA = 1,
+        }
         /// <summary>
         /// New connections start in DMODE_DA mode.
         /// </summary>

@@ -114,7 +114,7 @@ namespace RemoteAccess
             conInfoList = new ArrayList();
         }
         #endregion
-        #region Evenets
+        #region Events
         private void MainForm_Load(object sender, EventArgs e)
 		{
             // Login is modal and runs first. Everything below depends on its static results.
@@ -683,12 +683,11 @@ namespace RemoteAccess
             // description. A missing file changes nothing, and errors go to the console and end
             // the pass.
             string localFile = VPNHelper.GetCurrentPath() + "DeviceInfo.xml";
-            XmlDocument doc = null;
             try
             {
                 if (File.Exists(localFile))
                 {
-                    doc = new XmlDocument();
+                    XmlDocument doc = new XmlDocument();
                     doc.Load(localFile);
 
                     XmlNode xmlNode = doc.DocumentElement;
@@ -725,10 +724,9 @@ namespace RemoteAccess
             // Rewrites the whole file from conInfoList, so entries for gateways not in the current
             // list are dropped.
             string localFile = VPNHelper.GetCurrentPath() + "DeviceInfo.xml";
-            XmlDocument doc = null;
             try
             {
-                doc = new XmlDocument();
+                XmlDocument doc = new XmlDocument();
                 doc.CreateXmlDeclaration("1.0", "utf-8", "");
 
                 XmlNode xmlNode = doc.CreateElement("DeviceInfo");
@@ -760,12 +758,11 @@ namespace RemoteAccess
             // for vpnStartTimeout, and 60 becomes 120 for alVpnStartTimeout. A non-numeric value
             // throws, and the rest of the file is skipped.
             string localFile = VPNHelper.GetCurrentPath() + "ConfigInfo.xml";
-            XmlDocument doc = null;
             try
             {
                 if (File.Exists(localFile))
                 {
-                    doc = new XmlDocument();
+                    XmlDocument doc = new XmlDocument();
                     doc.Load(localFile);
 
                     XmlNode xmlNode = doc.DocumentElement;
@@ -802,10 +799,9 @@ namespace RemoteAccess
             // Only the two timeouts are stored. The refresh interval from ConfigForm is not, so
             // each start uses 10 seconds again.
             string localFile = VPNHelper.GetCurrentPath() + "ConfigInfo.xml";
-            XmlDocument doc = null;
             try
             {
-                doc = new XmlDocument();
+                XmlDocument doc = new XmlDocument();
                 doc.CreateXmlDeclaration("1.0", "utf-8", "");
 
                 XmlNode xmlNode = doc.CreateElement("ConfigInfo");
@@ -2145,7 +2141,7 @@ namespace RemoteAccess
                 string serial1 = this.DataGridView_Device.Rows[indexId1].Cells["deviceID"].Value.ToString();
                 string serial2 = this.DataGridView_Device.Rows[indexId2].Cells["deviceID"].Value.ToString();
                 e.SortResult = 0;
-                foreach (ConnectionInformationHelper conInfo in conInfoList.ToArray())
+                foreach (ConnectionInformationHelper conInfo in conInfoList)
                 {
                     if (conInfo != null)
                     {
