@@ -4,7 +4,7 @@
 # stand-in when the program ends. Extra arguments go to the stand-in (e.g. --tenantList404).
 set -euo pipefail
 cd "$(dirname "$0")/.."
-app=001_RemoteAccess/bin/Debug/net48/RemoteAccess.exe
+app=RemoteAccess/bin/Debug/net48/RemoteAccess.exe
 platform=stubs/Platform/bin/Debug/net48/Platform.exe
 if [ ! -f "$app" ] || [ ! -f "$platform" ]; then
 	dotnet build RemoteAccess.sln
